@@ -9,6 +9,7 @@
  */
 using System.Collections.Generic;
 using System.Globalization;
+using PaintBrush.Painting;
 using PaintBrush.Palettes;
 using UnityEngine;
 

@@ -170,7 +170,7 @@ internal sealed class KeyBinding
 }
 
 /// <summary>
-///     Whether Alt or Shift is held, and whether the game's menus or text fields take the keys.
+///     Whether Alt, Shift or Ctrl is held, and whether the game's menus or text fields take the keys.
 /// </summary>
 internal static class Keys
 {
@@ -179,6 +179,9 @@ internal static class Keys
 
     public static bool Shift => Input.GetKey(KeyCode.LeftShift) ||
                                 Input.GetKey(KeyCode.RightShift);
+
+    public static bool Ctrl => Input.GetKey(KeyCode.LeftControl) ||
+                               Input.GetKey(KeyCode.RightControl);
 
     /// <summary>
     ///     Whether a menu, the inventory, chat, the console, a text input, the large map or a focused text field

@@ -451,8 +451,8 @@ namespace PaintBrush.Core
             // patches go later.
             ModEnabled = false;
             _log.LogError("The mod is off: " + reason + ". The game may have changed; wait for an update of this mod.");
-            if (wasOn) ThreadingHelper.Instance.StartSyncInvoke(_harmony.UnpatchSelf);
-            else _harmony.UnpatchSelf();
+            if (wasOn) ThreadingHelper.Instance.StartSyncInvoke(() => _harmony.UnpatchAll(_harmony.Id));
+            else _harmony.UnpatchAll(_harmony.Id);
         }
 
         private static Type Outermost(Type type)

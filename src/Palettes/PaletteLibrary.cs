@@ -11,6 +11,7 @@ using System.IO;
 using BepInEx;
 using Jotunn;
 using Newtonsoft.Json;
+using PaintBrush.Brush;
 using UnityEngine;
 using Logger = Jotunn.Logger;
 

@@ -294,7 +294,7 @@ internal static class MenuKeyHints
     /// <summary>
     /// Another label in the same style as the search hint's own text.
     /// </summary>
-    private static TextMeshProUGUI AddText(Transform template, Transform parent, string text)
+    internal static TextMeshProUGUI AddText(Transform template, Transform parent, string text)
     {
         GameObject copy = Object.Instantiate(template.gameObject, parent, false);
         copy.SetActive(true);

@@ -15,13 +15,14 @@ using UnityEngine;
 using UnityEngine.UI;
 using Color32 = UnityEngine.Color32;
 using Outline = UnityEngine.UI.Outline;
-using PaintBrushPlugin = PaintBrush.Brush;
 using PaintTextures = PaintBrush.Painting.PaintTextures;
 using PaletteLibrary = PaintBrush.Palettes.PaletteLibrary;
 using RawImage = UnityEngine.UI.RawImage;
 
 namespace PaintBrush.UI
 {
+    // Inside the namespace, so the plug-in class PaintBrush.PaintBrushPlugin doesn't hide it.
+    using PaintBrushPlugin = PaintBrush.Brush;
     /// <summary>
     /// The colour picker shown next to the hammer's build list while the paint brush is selected.
     /// </summary>
