@@ -31,6 +31,7 @@ public class Hud : MonoBehaviour
     public static bool InRadial() => instance != null && instance.m_radialMenu != null && instance.m_radialMenu.activeInHierarchy;
 
     /// <summary>Opens the build menu and lays it out for the current tool.</summary>
+    [MethodImpl(MethodImplOptions.NoInlining)]
     public void ShowPieceSelection()
     {
         if (m_pieceSelectionWindow != null)
