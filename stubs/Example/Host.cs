@@ -149,13 +149,16 @@ public sealed class Host
         parent.gameObject.AddComponent<MeshRenderer>().sharedMaterials = new[] { material };
     }
 
-    private GameObject BuildPiece(string name, string displayName, Piece.PieceCategory category, Color color)
+    private GameObject BuildPiece(string name, string displayName, Piece.PieceCategory category, Color color, Vector3 size)
     {
         GameObject prefab = Prefab(name, typeof(Piece), typeof(WearNTear));
         Piece piece = prefab.GetComponent<Piece>();
         piece.m_name = displayName;
         piece.m_category = category;
         Model(prefab, "New", Texture(name + "_tex", color));
+        GameObject model = prefab.transform.Find("New").gameObject;
+        model.layer = LayerMask.NameToLayer("piece");
+        model.AddComponent<BoxCollider>().size = size;
         return prefab;
     }
 
@@ -167,9 +170,9 @@ public sealed class Host
 
         GameObject tableObject = Prefab("_HammerPieceTable", typeof(PieceTable));
         PieceTable table = tableObject.GetComponent<PieceTable>();
-        table.m_pieces.Add(BuildPiece("wood_wall", "$piece_woodwall", Piece.PieceCategory.BuildingWorkbench, new Color(0.55f, 0.38f, 0.2f)));
-        table.m_pieces.Add(BuildPiece("wood_floor", "$piece_woodfloor", Piece.PieceCategory.BuildingWorkbench, new Color(0.5f, 0.35f, 0.18f)));
-        table.m_pieces.Add(BuildPiece("stone_wall", "$piece_stonewall", Piece.PieceCategory.BuildingStonecutter, new Color(0.5f, 0.5f, 0.5f)));
+        table.m_pieces.Add(BuildPiece("wood_wall", "$piece_woodwall", Piece.PieceCategory.BuildingWorkbench, new Color(0.55f, 0.38f, 0.2f), new Vector3(2f, 2f, 0.2f)));
+        table.m_pieces.Add(BuildPiece("wood_floor", "$piece_woodfloor", Piece.PieceCategory.BuildingWorkbench, new Color(0.5f, 0.35f, 0.18f), new Vector3(2f, 0.2f, 2f)));
+        table.m_pieces.Add(BuildPiece("stone_wall", "$piece_stonewall", Piece.PieceCategory.BuildingStonecutter, new Color(0.5f, 0.5f, 0.5f), new Vector3(2f, 2f, 0.2f)));
         table.m_pieces.Add(repair);
 
         GameObject hammer = Prefab("Hammer", typeof(ItemDrop));
@@ -290,6 +293,11 @@ public sealed class Host
         Hud.instance.GetComponentsInChildren<Transform>().Select(t => t.gameObject)
             .Where(go => go.name == name && go.activeInHierarchy).ElementAtOrDefault(index)
         ?? throw new ArgumentException($"No {name} #{index} on screen.");
+
+    /// <summary>The on-screen object that shows this text (a menu row, a label).</summary>
+    public GameObject UiText(string text) =>
+        Hud.instance.GetComponentsInChildren<Graphic>().FirstOrDefault(g => (g is TMP_Text tmp ? tmp.text : (g as Text)?.text) == text)?.gameObject
+        ?? throw new ArgumentException($"No \"{text}\" on screen.");
 
     private static PointerEventData Pointer(GameObject target, PointerEventData.InputButton button, Vector2 fraction)
     {

@@ -23,6 +23,7 @@ internal static class Program
   frames <n>                  run n frames
   menu open|close             the build menu (the paint panel shows in it with the brush)
   ui click <name>[#i] [right] [x y]    click the i-th on-screen UI object so named (x, y: 0-1 inside it)
+  ui press <text>             click what shows that text (a menu row, a label)
   ui hover <name>[#i]         point at it;  ui leave <name>[#i]
   ui drag <name>[#i] <name>[#i]|out    drag one onto another, or out of the panel
   ui type <name>[#i] <text>   type into a field (InputField)
@@ -112,6 +113,7 @@ internal static class Program
                         else
                             _host.ClickUi(Ui(w[2]), right ? 1 : 0);
                         break;
+                    case "press": _host.ClickUi(_host.UiText(string.Join(" ", w.Skip(2)))); break;
                     case "hover": _host.PointerOver(Ui(w[2]), true); break;
                     case "leave": _host.PointerOver(Ui(w[2]), false); break;
                     case "drag": _host.DragUi(Ui(w[2]), w[3] == "out" ? null : Ui(w[3])); break;
