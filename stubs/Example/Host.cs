@@ -263,6 +263,19 @@ public sealed class Host
         return placed;
     }
 
+    /// <summary>Uses the tool in hand at a spot, as a left click does; a piece it places joins Pieces.</summary>
+    public Piece Build(Vector3 at)
+    {
+        Player.m_placePoint = at;
+        Frames(1);
+        int before = Piece.s_allPieces.Count;
+        Click(0);
+        Piece placed = Piece.s_allPieces.Count > before ? Piece.s_allPieces[Piece.s_allPieces.Count - 1] : null;
+        if (placed != null)
+            Pieces.Add(placed);
+        return placed;
+    }
+
     /// <summary>Unloads a piece and loads it again from its saved data, as when its area comes back in view.</summary>
     public Piece Reload(Piece piece)
     {

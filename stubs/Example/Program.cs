@@ -14,7 +14,7 @@ internal static class Program
   equip hammer|brush          put the hammer, or the paint brush (its key O), in hand
   select <prefab>             pick a piece of the tool in hand (wood_wall, wood_floor, stone_wall)
   place <prefab> <x> <y> <z>  place a piece as the player would; it gets the next number
-  build                       use the tool in hand at the hovered spot (places the selected piece)
+  build <x> <y> <z>           use the tool in hand there, as a left click (the hammer places its piece)
   hover <n>|none              aim at piece n
   click left|middle|right [shift] [alt] [ctrl]   click with the modifiers held: left is Attack
                               (paint), middle Remove (clear; with shift, copy the colour)
@@ -91,7 +91,10 @@ internal static class Program
                 Piece placed = _host.Place(w[1], new Vector3(F(w[2]), F(w[3]), F(w[4])));
                 System.Console.WriteLine(placed != null ? $"piece {_host.Pieces.IndexOf(placed)} placed" : "not placed");
                 break;
-            case "build": _host.Click(0); break;
+            case "build":
+                Piece built = _host.Build(new Vector3(F(w[1]), F(w[2]), F(w[3])));
+                System.Console.WriteLine(built != null ? $"piece {_host.Pieces.IndexOf(built)} built" : "nothing built");
+                break;
             case "hover": _host.Hover(w[1] == "none" ? null : _host.Pieces[int.Parse(w[1])]); break;
             case "click": _host.Click(w[1] == "middle" ? 2 : w[1] == "right" ? 1 : 0, Modifiers(w, 2)); break;
             case "press": _host.Press(Key(w[1]), Modifiers(w, 2)); break;
@@ -149,6 +152,9 @@ internal static class Program
         Piece tool = _host.Player.GetSelectedPiece();
         System.Console.WriteLine($"in hand: {(item != null ? Localization.instance.Localize(item.m_shared.m_name) : "nothing")}" +
                           (tool != null ? $", tool {Localization.instance.Localize(tool.m_name)}" : ""));
+        GameObject ghost = _host.Player.m_placementGhost;
+        if (ghost != null)
+            System.Console.WriteLine($"placement ghost at {ghost.transform.position}, shown {Host.Shown(ghost.GetComponent<Piece>())}");
         System.Console.WriteLine($"brush: #{BrushState.ToHex(BrushState.Color)} at {BrushState.Strength}%, auto-paint {(BrushState.AutoPaint ? "on" : "off")}, " +
                           $"palette {PaletteLibrary.Active.Name}");
         string menu = _host.MenuText();

@@ -74,10 +74,7 @@ public class JobTests
             host.Frames(2);
             Assert.Equal(BrushState.Paint, GhostPaint.Current(host.Player.m_placementGhost));
 
-            int before = Piece.s_allPieces.Count;
-            host.Click(0);
-            Piece placed = Piece.s_allPieces.Last();
-            Assert.Equal(before + 1, Piece.s_allPieces.Count);
+            Piece placed = host.Build(host.Player.m_placePoint);
             Assert.Equal(BrushState.Paint, Stored(placed));
         }
         finally
