@@ -254,11 +254,7 @@ public sealed class Host
 
     public Piece Place(string prefab, Vector3 position)
     {
-        int before = Piece.s_allPieces.Count;
-        Player.PlacePiece(Prefabs[prefab].GetComponent<Piece>(), position, Quaternion.identity, false);
-        Piece placed = Piece.s_allPieces.Count > before ? Piece.s_allPieces[Piece.s_allPieces.Count - 1] : null;
-        if (placed != null)
-            Pieces.Add(placed);
+        Piece placed = Track(() => Player.PlacePiece(Prefabs[prefab].GetComponent<Piece>(), position, Quaternion.identity, false));
         Frames(1);
         return placed;
     }
@@ -268,8 +264,14 @@ public sealed class Host
     {
         Player.m_placePoint = at;
         Frames(1);
+        return Track(() => Click(0));
+    }
+
+    /// <summary>Runs a placement and adds the piece it made, if any, to Pieces.</summary>
+    private Piece Track(Action place)
+    {
         int before = Piece.s_allPieces.Count;
-        Click(0);
+        place();
         Piece placed = Piece.s_allPieces.Count > before ? Piece.s_allPieces[Piece.s_allPieces.Count - 1] : null;
         if (placed != null)
             Pieces.Add(placed);
@@ -417,8 +419,8 @@ public sealed class Host
     public string MenuText() => Hud.IsPieceSelectionVisible() ? Texts(Hud.instance.m_buildUi.gameObject) : "";
 
     /// <summary>The colour on screen of each swatch (empty slots as "-"), in panel order.</summary>
-    public List<string> Swatches(string name = "Swatch") =>
-        Hud.instance.GetComponentsInChildren<Image>().Where(i => i.gameObject.name == name)
+    public List<string> Swatches() =>
+        Hud.instance.GetComponentsInChildren<Image>().Where(i => i.gameObject.name == "Swatch")
             .Select(i => i.color.a < 0.95f ? "-" : Hex(i.color)).ToList();
 
     /// <summary>What the player sees on a piece: the colour of its first material's texture, or its name where that can't be read.</summary>

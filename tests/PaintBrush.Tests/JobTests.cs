@@ -15,6 +15,15 @@ public class JobTests
 
     private static Piece Wall(Host host, Vector3 at, string prefab = "wood_wall") => host.Place(prefab, at);
 
+    /// <summary>A new wall painted with the brush by a click, still aimed at.</summary>
+    private static Piece PaintedWall(Host host)
+    {
+        Piece wall = Wall(host, World.Spot());
+        host.Hover(wall);
+        host.Click(0);
+        return wall;
+    }
+
     [Fact]
     public void Paint_ClearAndPick_FromTheMouse()
     {
@@ -47,9 +56,7 @@ public class JobTests
     public void UndoAndRedo_FromTheirKeys()
     {
         Host host = World.Ready();
-        Piece wall = Wall(host, World.Spot());
-        host.Hover(wall);
-        host.Click(0);
+        Piece wall = PaintedWall(host);
         PaintColor painted = Stored(wall);
 
         host.Press(KeyCode.Z, KeyCode.LeftControl);
@@ -324,9 +331,7 @@ public class JobTests
     public void SavedPaint_IsShownAgain_WhenThePieceWakes()
     {
         Host host = World.Ready();
-        Piece wall = Wall(host, World.Spot());
-        host.Hover(wall);
-        host.Click(0);
+        Piece wall = PaintedWall(host);
         PaintColor painted = Stored(wall);
         host.Hover(null);
 
