@@ -298,7 +298,8 @@ public sealed class Host
             Hud.instance.ShowPieceSelection();
         else
             Hud.instance.HidePieceSelection();
-        Frames(1);
+        // The panel follows the menu in the first frame, the key hints follow the panel in the next.
+        Frames(2);
     }
 
     // ----- the user interface -----

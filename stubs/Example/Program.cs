@@ -1,8 +1,10 @@
 // The example: plays the loader's and the game's part through Host, and reads typed lines so that each
 // of the mod's jobs can be tried by hand. Not part of the mod. Type "help" for the lines it takes.
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using BepInEx.Bootstrap;
 using PaintBrush.Brush;
 using PaintBrush.Painting;
 using PaintBrush.Palettes;
@@ -29,14 +31,16 @@ internal static class Program
   ui type <name>[#i] <text>   type into a field (InputField)
   answer <text>|yes|no        answer the game's text box or question
   reload <n>                  unload piece n and load it again from its saved data
+  hammer select <n> ...|none  load the hammer plug-in (selection, types by prefab) and set its selection
   print                       the pieces, the brush, the menu, the hints and new messages
   quit";
 
     private static Host _host;
 
-    private static void Main()
+    /// <summary>The one argument, if given, is the config folder: settings and palettes kept there last.</summary>
+    private static void Main(string[] args)
     {
-        _host = new Host();
+        _host = new Host(args.FirstOrDefault());
         System.Console.WriteLine("PaintBrush example: the plug-in is loaded, the player holds a hammer. Type help.");
         _host.Place("wood_wall", new Vector3(0f, 0f, 0f));
         _host.Place("wood_wall", new Vector3(2f, 0f, 0f));
@@ -105,6 +109,16 @@ internal static class Program
             case "answer": _host.Answer(string.Join(" ", w.Skip(1))); break;
             case "reload": _host.Reload(_host.Pieces[int.Parse(w[1])]); break;
             case "print": Print(); break;
+            case "hammer":
+                if (w[1] != "select")
+                    throw new ArgumentException("hammer select <n> ...|none");
+                if (!Chainloader.PluginInfos.ContainsKey(HammerPlugin.Guid))
+                    Chainloader.Load(typeof(HammerPlugin));
+                List<Piece> selection = w[2] == "none" ? new List<Piece>() : w.Skip(2).Select(n => _host.Pieces[int.Parse(n)]).ToList();
+                HammerPlugin.Selected.Clear();
+                HammerPlugin.Selected.AddRange(selection);
+                System.Console.WriteLine("hammer selection: " + string.Join(" ", HammerPlugin.Selected.Select(p => _host.Pieces.IndexOf(p))));
+                break;
             case "ui":
                 switch (w[1])
                 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using BepInEx;
 using BepInEx.Bootstrap;
 using PaintBrush.Brush;
 using PaintBrush.Painting;
@@ -107,27 +106,17 @@ public class JobTests
         Assert.Contains("[TopLeft] Painted 3 pieces", host.Player.m_messages);
     }
 
-    /// <summary>Stands in for the hammer plug-in the brush asks about types and selections.</summary>
-    [BepInPlugin("modauthor.hammer", "Hammer", "1.0.0")]
-    public sealed class FakeHammer : BaseUnityPlugin
-    {
-        public static readonly List<Piece> Selected = new List<Piece>();
-        public static int TypeOf(Piece piece) => Utils.GetPrefabName(piece.gameObject).GetStableHashCode();
-        public static bool IsSelected(Piece piece) => Selected.Contains(piece);
-        public static List<Piece> Selection() => new List<Piece>(Selected);
-    }
-
     private static void WithHammer(System.Action run)
     {
-        Chainloader.Load(typeof(FakeHammer));
+        Chainloader.Load(typeof(HammerPlugin));
         try
         {
             run();
         }
         finally
         {
-            Chainloader.PluginInfos.Remove("modauthor.hammer");
-            FakeHammer.Selected.Clear();
+            Chainloader.PluginInfos.Remove(HammerPlugin.Guid);
+            HammerPlugin.Selected.Clear();
         }
     }
 
@@ -157,7 +146,7 @@ public class JobTests
     {
         Host host = World.Ready();
         Piece first = Wall(host, World.Spot()), second = Wall(host, World.Spot()), other = Wall(host, World.Spot());
-        FakeHammer.Selected.AddRange(new[] { first, second });
+        HammerPlugin.Selected.AddRange(new[] { first, second });
         host.Hover(first);
 
         host.Click(0);
@@ -304,9 +293,9 @@ public class JobTests
 
         host.Equip("PaintBrush");
         host.Menu(true);
+        Assert.DoesNotContain(host.HintRows(host.MenuHints), row => row.StartsWith("Search"));
         host.PointerOver(host.Ui("Swatch", 2), true);
         Assert.Contains(host.HintRows(host.MenuHints), row => row.StartsWith("Use colour"));
-        Assert.DoesNotContain(host.HintRows(host.MenuHints), row => row.StartsWith("Search"));
         host.PointerOver(host.Ui("Swatch", 2), false);
         host.Menu(false);
     }
