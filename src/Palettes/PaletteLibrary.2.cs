@@ -296,6 +296,11 @@ internal static class PaletteLibrary
 
     public static Palette Add(Palette palette)
     {
+        if (All.Count == 0)
+        {
+            Load();
+        }
+
         palette.Name = UniqueName(palette.Name, null);
         // New palettes go right after the active one when that is a player palette, and otherwise
         // at the end of the player block. Either way they stay ahead of the built-ins.

@@ -3,7 +3,7 @@
  * index for the one in use. Load fills the list from the JSON file and then adds the starters.
  * Every change to a palette ends in Changed, which writes the file and then tells BrushState.
  * Names are kept unique without regard to case, since Select, Load and the starter check all find
- * palettes by name. Active loads on first use, so nothing has to call Load before it.
+ * palettes by name. Active and Add load on first use, so nothing has to call Load before it.
  */
 using System;
 using System.Collections.Generic;
@@ -218,6 +218,12 @@ namespace PaintBrush.Palettes {
         // built-in one is active, and becomes the selected one. The name is made
         // unique, since palettes are found by name.
         public static Palette Add(Palette palette) {
+            // Loaded first like Active, so the saved palettes are kept and the name is checked
+            // against them too.
+            if (All.Count == 0) {
+                Load();
+            }
+
             // The name is checked against every palette before the insert, so it can't clash with
             // itself.
             palette.Name = UniqueName(palette.Name, null);

@@ -571,8 +571,19 @@ namespace PaintBrush.UI
                 return false;
             }
 
-            // Create can run again after _root was destroyed, so the lists and shown values from
-            // the old panel are reset.
+            // Create can run again after _root was destroyed, so the old panel's textures, which
+            // weren't destroyed with it, are released and its lists and shown values are reset.
+            if (_squareTexture != null)
+            {
+                UnityEngine.Object.Destroy(_squareTexture);
+                UnityEngine.Object.Destroy(_hueTexture);
+            }
+
+            foreach (SliderRow row in Rows)
+            {
+                UnityEngine.Object.Destroy(row.Gradient);
+            }
+
             Rows.Clear();
             Fields.Clear();
             _shownVersion = -1;

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using BepInEx.Configuration;
 using HarmonyLib;
 using PaintBrush.Brush;
@@ -351,6 +352,15 @@ public class RuleTests
             Assert.Equal(red, back.Colors[7]);
             Assert.Equal(2, back.Colors.Count(c => c.HasValue));
             own = back;
+
+            // Added before anything has read the library: the saved palettes are loaded first, not written over.
+            ((List<Palette>)typeof(PaletteLibrary).GetField("All", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+            Assert.Equal("Rule tests 2", PaletteLibrary.Add(new Palette("Rule tests")).Name);
+            Assert.Contains(PaletteLibrary.Palettes, p => p.IsBuiltIn);
+            PaletteLibrary.Delete();
+            PaletteLibrary.Load();
+            own = PaletteLibrary.Palettes.Single(p => p.Name == "Rule tests");
+            Assert.DoesNotContain(PaletteLibrary.Palettes, p => p.Name == "Rule tests 2");
         }
         finally
         {
