@@ -194,14 +194,14 @@ namespace PaintBrush.Brush
             public readonly float X;
             public readonly float Z;
             // 2 gives a round ring, higher values a squarer one.
-            public readonly float Round;
+            public readonly float Squaring;
 
             public Ring(float y, float x, float z, float squaring)
             {
                 Y = y;
                 X = x;
                 Z = z;
-                Round = squaring;
+                Squaring = squaring;
             }
         }
 
@@ -274,30 +274,30 @@ namespace PaintBrush.Brush
         }
 
         // The point of a ring at a side, on a superellipse that is squarer the
-        // higher the ring's Round is.
+        // higher the ring's Squaring is.
         private static Vector3 Point(Ring ring, int side)
         {
             var angle = side / (float)Sides * Mathf.PI * 2f;
-            var tone = Mathf.Cos(angle);
-            var depth = Mathf.Sin(angle);
-            // Round 2 gives power 1, a plain ellipse. Round 4 gives power 0.5, so at 45° cos 0.707
+            var cos = Mathf.Cos(angle);
+            var sin = Mathf.Sin(angle);
+            // Squaring 2 gives power 1, a plain ellipse. Squaring 4 gives power 0.5, so at 45° cos 0.707
             // becomes 0.841, pushing the point out towards the corner.
-            var power = 2f / ring.Round;
+            var power = 2f / ring.Squaring;
             return new Vector3(
-                ring.X * Mathf.Sign(tone) * Mathf.Pow(Mathf.Abs(tone), power),
+                ring.X * Mathf.Sign(cos) * Mathf.Pow(Mathf.Abs(cos), power),
                 ring.Y,
-                ring.Z * Mathf.Sign(depth) * Mathf.Pow(Mathf.Abs(depth), power));
+                ring.Z * Mathf.Sign(sin) * Mathf.Pow(Mathf.Abs(sin), power));
         }
 
         // Columns 0-31 are the wooden handle, 32-47 the ring, 48-63 the
         // bristles below and the tip (white, tinted by its material) above.
         private static Texture2D BuildTexture()
         {
-            // wood2 fills the ring's columns and bronze the bristle rows, as BuildTexture uses
+            // bronze fills the ring's columns and bristle the bristle rows, as BuildTexture uses
             // them.
             var wood = new Color(0.45f, 0.29f, 0.15f);
-            var wood2 = new Color(0.69f, 0.48f, 0.24f);
-            var bronze = new Color(0.85f, 0.76f, 0.58f);
+            var bronze = new Color(0.69f, 0.48f, 0.24f);
+            var bristle = new Color(0.85f, 0.76f, 0.58f);
             var pixels = new Color[TextureSize * TextureSize];
 
             for (var y = 0; y < TextureSize; y++)
@@ -307,7 +307,7 @@ namespace PaintBrush.Brush
                     var grain = Hash(x, y);
                     // The row is fixed, so this changes only by column and gives the bristles
                     // vertical streaks.
-                    var grain2 = Hash(x, 7);
+                    var streak = Hash(x, 7);
                     Color color;
                     if (x < 32)
                     {
@@ -317,13 +317,13 @@ namespace PaintBrush.Brush
                     }
                     else if (x < 48)
                     {
-                        color = wood2 * (0.9f + 0.1f * Mathf.Sin(y * 0.4f) + 0.05f * grain);
+                        color = bronze * (0.9f + 0.1f * Mathf.Sin(y * 0.4f) + 0.05f * grain);
                     }
                     else
                     {
-                        var smooth = 0.86f + 0.14f * grain2 + 0.04f * grain;
-                        if (y < 42) color = bronze * smooth;
-                        else color = Color.white * (0.9f + 0.1f * grain2);
+                        var shade = 0.86f + 0.14f * streak + 0.04f * grain;
+                        if (y < 42) color = bristle * shade;
+                        else color = Color.white * (0.9f + 0.1f * streak);
                     }
                     // Multiplying a Color also scales its alpha, so alpha is set back to opaque.
                     color.a = 1f;

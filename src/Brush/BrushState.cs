@@ -65,7 +65,7 @@ namespace PaintBrush.Brush
 
         /// <summary>Most recent first, no duplicates, capped at RecentSize.</summary>
         public static List<Color32> Recent { get; } = new();
-        public static int ShadeIndex { get; private set; } = 4;
+        public static int ShadeIndex { get; private set; } = BaseShade;
         public static Color32?[] Palette => PaletteLibrary.Active.Colors;
 
         /// <summary>Bumped on every change, so the panel and bar wait until they are shown.</summary>

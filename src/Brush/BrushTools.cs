@@ -326,7 +326,7 @@ namespace PaintBrush.Brush
             // Otherwise the splash sits at the piece's origin facing the camera, or faces up when
             // there is no camera.
             point = target.transform.position;
-            normal = camera != null ? (Vector3)(-camera.forward) : Vector3.up;
+            normal = camera != null ? -camera.forward : Vector3.up;
         }
     }
 }

@@ -8,7 +8,7 @@ namespace PaintBrush.Brush
     // lifetime takes it away afterwards.
     internal static class PaintSplash
     {
-        private const string ItemPrefab = "vfx_BloodHit";
+        private const string EffectPrefab = "vfx_BloodHit";
 
         // The vanilla sound the hoe uses for building, found by name next to the effect.
         private const string SoundPrefab = "sfx_build_hoe";
@@ -31,11 +31,11 @@ namespace PaintBrush.Brush
         {
             _sound = PrefabManager.Instance.GetPrefab(SoundPrefab);
 
-            GameObject clone = PrefabManager.Instance.CreateClonedPrefab(SplashName, ItemPrefab);
+            GameObject clone = PrefabManager.Instance.CreateClonedPrefab(SplashName, EffectPrefab);
 
             if (clone == null)
             {
-                Jotunn.Logger.LogWarning($"Couldn't find {ItemPrefab}, painting won't splash.");
+                Jotunn.Logger.LogWarning($"Couldn't find {EffectPrefab}, painting won't splash.");
 
                 return;
             }
