@@ -21,8 +21,7 @@ namespace PaintBrush.Palettes {
     // setting, and there can be as much of it as you like.
     internal static class PaletteLibrary {
         /// <summary>
-        /// Palette names are cut to 24 characters, and the slot edits below take indexes under this
-        /// same 24.
+        /// Palette names are cut to 24 characters.
         /// </summary>
         public const int NameLimit = 24;
 
@@ -101,8 +100,8 @@ namespace PaintBrush.Palettes {
                     Logger.LogWarning($"Couldn't read {path}, keeping it as {path}.bad and starting again: {e.Message}");
                     try {
                         File.Copy(path, path + ".bad", overwrite: true);
-                    } catch (Exception copy) {
-                        Logger.LogWarning($"Couldn't keep a copy of {path}: {copy.Message}");
+                    } catch (Exception copyError) {
+                        Logger.LogWarning($"Couldn't keep a copy of {path}: {copyError.Message}");
                     }
 
                     // Palettes read before the failure are dropped too, so a bad file gives the
@@ -161,7 +160,7 @@ namespace PaintBrush.Palettes {
         /// edited or the index is outside 0 to 23.
         /// </summary>
         public static bool Clear(int index) {
-            if (!Active.Editable || index < 0 || index >= NameLimit) {
+            if (!Active.Editable || index < 0 || index >= Palette.Size) {
                 return false;
             }
 
@@ -173,7 +172,7 @@ namespace PaintBrush.Palettes {
         // False if the palette is built-in or locked, or the slot is off the end.
         public static bool Place(int index, Color32 color) {
             // Puts a colour in one slot of the active palette.
-            if (!Active.Editable || index < 0 || index >= NameLimit) {
+            if (!Active.Editable || index < 0 || index >= Palette.Size) {
                 return false;
             }
 
@@ -200,7 +199,7 @@ namespace PaintBrush.Palettes {
         // False if the palette is built-in or locked, or either index is off the end.
         public static bool Swap(int a, int b) {
             // Exchanges two slots of the active palette, and either one may be empty.
-            if (!Active.Editable || a < 0 || a >= NameLimit || b < 0 || b >= NameLimit) {
+            if (!Active.Editable || a < 0 || a >= Palette.Size || b < 0 || b >= Palette.Size) {
                 return false;
             }
 
@@ -361,7 +360,7 @@ namespace PaintBrush.Palettes {
             Palette palette = new(UniqueName(data.Name, null)) { Locked = data.Locked };
             // Stored colours past the 24th are dropped. A missing colour list leaves every slot
             // empty.
-            for (int i = 0; i < NameLimit && data.Colors != null && i < data.Colors.Count; i++) {
+            for (int i = 0; i < Palette.Size && data.Colors != null && i < data.Colors.Count; i++) {
                 // An entry that doesn't parse as hex, including the "" Save writes, becomes an
                 // empty slot.
                 palette.Colors[i] = BrushState.TryParseHex(data.Colors[i], out Color32 color) ? color : (Color32?) null;
@@ -393,15 +392,15 @@ namespace PaintBrush.Palettes {
             // Write aside and swap it in, so a crash or a full disk mid-write doesn't
             // take the whole library with it.
             string path = FilePath;
-            string copy = path + ".tmp";
+            string tempPath = path + ".tmp";
             try {
-                File.WriteAllText(copy, JsonConvert.SerializeObject(data, Formatting.Indented));
+                File.WriteAllText(tempPath, JsonConvert.SerializeObject(data, Formatting.Indented));
                 // File.Move won't replace an existing file, so the old one is deleted first.
                 if (File.Exists(path)) {
                     File.Delete(path);
                 }
 
-                File.Move(copy, path);
+                File.Move(tempPath, path);
             } catch (Exception e) {
                 // A failed save is only logged, and the palettes in memory stay as they are.
                 Logger.LogWarning($"Couldn't save the palettes to {path}: {e.Message}");
