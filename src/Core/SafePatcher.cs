@@ -85,14 +85,14 @@ namespace PaintBrush.Core
             _harmony = harmony;
             _log = log;
 
-            var safe = new List<Type>();
+            var needed = new List<Type>();
             foreach (var type in AccessTools.GetTypesFromAssembly(OurAssembly))
             {
                 // Only types that carry [HarmonyPatch] themselves.
                 if (!type.IsDefined(typeof(HarmonyPatch), false)) continue;
                 var name = type.GetCustomAttribute<FeatureAttribute>()?.Name;
                 Owners[type] = name;
-                if (name == null) safe.Add(type);
+                if (name == null) needed.Add(type);
                 else if (Features.TryGetValue(name, out var types)) types.Add(type);
                 else Features[name] = new List<Type> { type };
             }
@@ -103,7 +103,7 @@ namespace PaintBrush.Core
 
             // Everything that must hold goes first: a flaw in one of those gets
             // the mod switched off before any feature is patched.
-            foreach (var type in safe)
+            foreach (var type in needed)
             {
                 if (TryPatch(type, out var reason)) continue;
                 TurnModOff(type.Name + " couldn't be patched (" + reason + ")");
@@ -287,8 +287,8 @@ namespace PaintBrush.Core
                 // A 0xFE byte starts a two-byte opcode.
                 short code = il[position++];
                 if (code == 0xFE) code = (short)(0xFE00 | il[position++]);
-                var operand = OpCodesByValue[code];
-                switch (operand.OperandType)
+                var opCode = OpCodesByValue[code];
+                switch (opCode.OperandType)
                 {
                     case OperandType.InlineField:
                     case OperandType.InlineMethod:
@@ -376,7 +376,7 @@ namespace PaintBrush.Core
         private static Exception Guard(Exception __exception, MethodBase __originalMethod)
         {
             // Once the mod is off, exceptions pass through unchanged, even while a queued
-            // UnpatchSelf hasn't run yet.
+            // UnpatchAll hasn't run yet.
             if (!ModEnabled) return __exception;
             // A missing member often arrives wrapped, e.g. in a TargetInvocationException.
             // MissingMethodException and MissingFieldException both derive from

@@ -29,9 +29,9 @@ namespace PaintBrush.Core
                 // leaves the 7 characters of "English".
                 var name = resource.Substring(ResourcePrefix.Length, resource.Length - ResourcePrefix.Length - ResourceSuffix.Length);
                 // Disposing the reader also closes the resource stream.
-                using (var stream = new StreamReader(assembly.GetManifestResourceStream(resource)))
+                using (var reader = new StreamReader(assembly.GetManifestResourceStream(resource)))
                 {
-                    localization.AddJsonFile(name, stream.ReadToEnd());
+                    localization.AddJsonFile(name, reader.ReadToEnd());
                 }
             }
         }

@@ -109,9 +109,9 @@ internal static class PaintHistory
         int shown = Mathf.Min(MaxSplashes, targets.Count);
         for (int i = 0; i < shown; i++)
         {
-            (Piece piece, PaintColor undo, PaintColor result) = targets[i];
-            Collider? col = piece.GetComponentInChildren<Collider>();
-            Vector3 point = col != null ? col.ClosestPointOnBounds(eye) : piece.transform.position;
+            (Piece piece, PaintColor written, PaintColor replaced) = targets[i];
+            Collider? collider = piece.GetComponentInChildren<Collider>();
+            Vector3 point = collider != null ? collider.ClosestPointOnBounds(eye) : piece.transform.position;
             Vector3 outward = eye - point;
             // When the eye is within 0.01 units of the point (squared 1e-4), there is no usable
             // direction, so the splash faces up.
@@ -119,7 +119,7 @@ internal static class PaintHistory
 
             // Splashes the colour being written, or the colour being removed when the piece is
             // cleared.
-            PaintSplash.Play(point, normal, undo.IsNone ? result : undo, i == 0);
+            PaintSplash.Play(point, normal, written.IsNone ? replaced : written, i == 0);
         }
     }
 
@@ -134,12 +134,12 @@ internal static class PaintHistory
 
         // Only peeked here. The entry leaves its stack after the paint is written, so an aborted
         // step leaves both histories as they were.
-        List<Change> change = undo ? Undos.Last!.Value : Redos.Peek();
+        List<Change> entry = undo ? Undos.Last!.Value : Redos.Peek();
         var pending = new List<(Piece piece, PaintColor from, PaintColor to)>();
 
-        foreach (Change row in change)
+        foreach (Change change in entry)
         {
-            GameObject? found = ZNetScene.instance != null ? ZNetScene.instance.FindInstance(row.Piece) : null;
+            GameObject? found = ZNetScene.instance != null ? ZNetScene.instance.FindInstance(change.Piece) : null;
             Piece? piece = found != null ? found.GetComponent<Piece>() : null;
             // Pieces that are unloaded or gone are skipped, not treated as a failure.
             if (piece == null || piece.m_nview == null || !piece.m_nview.IsValid()) continue;
@@ -149,8 +149,8 @@ internal static class PaintHistory
 
             // The first colour is the one written: Before on undo, After on redo.
             pending.Add(undo
-                ? (piece, row.Before, row.After)
-                : (piece, row.After, row.Before));
+                ? (piece, change.Before, change.After)
+                : (piece, change.After, change.Before));
         }
 
         // The entry stays on its stack, so the same message repeats until the pieces are loaded
@@ -174,12 +174,12 @@ internal static class PaintHistory
         if (undo)
         {
             Undos.RemoveLast();
-            Redos.Push(change);
+            Redos.Push(entry);
         }
         else
         {
             Redos.Pop();
-            Undos.AddLast(change);
+            Undos.AddLast(entry);
         }
 
         // Counts the pieces actually restored, which can be fewer than were recorded.
