@@ -50,8 +50,7 @@ internal static class MenuTitle
         else if (_changed)
         {
             _changed = false;
-            bool doesBetterhoeChange = Chainloader.PluginInfos.ContainsKey(BetterHoeGuid);
-            if (!doesBetterhoeChange) // leave that row alone when Better Hoe is installed
+            if (!Chainloader.PluginInfos.ContainsKey(BetterHoeGuid)) // leave that row alone when Better Hoe is installed
             {
                 SetActive(tabs.parent.Find("InputHelp"), true);
             }

@@ -21,8 +21,8 @@ using RawImage = UnityEngine.UI.RawImage;
 
 namespace PaintBrush.UI
 {
-    // Inside the namespace, so the plug-in class PaintBrush.PaintBrushPlugin doesn't hide it.
-    using PaintBrushPlugin = PaintBrush.Brush;
+    // A short name for the brush's namespace.
+    using Brush = PaintBrush.Brush;
     /// <summary>
     /// The colour picker shown next to the hammer's build list while the paint brush is selected.
     /// </summary>
@@ -119,7 +119,7 @@ namespace PaintBrush.UI
             // Unity's null check on Hud.instance lets this run while no HUD exists.
             BuildUi ui = Hud.instance != null ? Hud.instance.m_buildUi : null;
             bool brushSelected = player != null && ui != null &&
-                                 PaintBrushPlugin.BrushPrefabs.IsBrushTable(ui.m_currentBuildTool);
+                                 Brush.BrushPrefabs.IsBrushTable(ui.m_currentBuildTool);
 
             // When the panel is not wanted the preset bar is closed and the window and input are
             // restored. The grid stays hidden if the brush is still selected and only the menu is
@@ -252,15 +252,15 @@ namespace PaintBrush.UI
                 return;
             }
 
-            Color32? slot = PaintBrushPlugin.BrushState.Palette[index];
+            Color32? slot = Brush.BrushState.Palette[index];
             if (UnityEngine.Input.GetKey(UnityEngine.KeyCode.LeftShift) ||
                 UnityEngine.Input.GetKey(UnityEngine.KeyCode.RightShift) || !slot.HasValue)
             {
-                PaletteEdit.Run(() => PaletteLibrary.Place(index, PaintBrushPlugin.BrushState.Color));
+                PaletteEdit.Run(() => PaletteLibrary.Place(index, Brush.BrushState.Color));
             }
             else
             {
-                PaintBrushPlugin.BrushState.SetColor(slot.Value);
+                Brush.BrushState.SetColor(slot.Value);
             }
         }
 
@@ -273,7 +273,7 @@ namespace PaintBrush.UI
         {
             // Nothing happens when the tool is not the brush table, so the grid of other tools is
             // left alone.
-            if (ui != null && PaintBrushPlugin.BrushPrefabs.IsBrushTable(ui.m_currentBuildTool))
+            if (ui != null && Brush.BrushPrefabs.IsBrushTable(ui.m_currentBuildTool))
             {
                 HideGrid(ui.m_pieceView);
                 ShrinkWindow(ui, ui.m_pieceView);
@@ -393,10 +393,10 @@ namespace PaintBrush.UI
             // Unity orders the corners bottom-left, top-left, top-right, bottom-right, so
             // corners[1] is the view's top-left corner.
             view.GetWorldCorners(corners);
-            Vector3 topRight = parent.InverseTransformPoint(corners[1]);
+            Vector3 topLeft = parent.InverseTransformPoint(corners[1]);
             // The point is written as an offset from the parent rect's top-left corner, so y is
             // zero or negative.
-            _root.anchoredPosition = new Vector2(topRight.x - parent.rect.xMin, topRight.y - parent.rect.yMax);
+            _root.anchoredPosition = new Vector2(topLeft.x - parent.rect.xMin, topLeft.y - parent.rect.yMax);
         }
 
         /// <summary>
@@ -417,14 +417,14 @@ namespace PaintBrush.UI
             Texture sample = null;
             bool quick = false;
             // The aimed piece comes from the brush's preview; no aimed piece leaves sample null.
-            Piece aimed = PaintBrushPlugin.PaintPreview.LastAimed;
+            Piece aimed = Brush.PaintPreview.LastAimed;
             if (aimed != null)
             {
                 Painting.PaintedPieces.SampleTexture(aimed, out sample, out quick);
             }
 
             // Nothing is redrawn while neither the brush state nor the aimed texture has changed.
-            if (PaintBrushPlugin.BrushState.Version == _shownVersion && sample == _shownSample)
+            if (Brush.BrushState.Version == _shownVersion && sample == _shownSample)
             {
                 return;
             }
@@ -438,10 +438,10 @@ namespace PaintBrush.UI
                 _sampleAverage = sample != null ? PaintTextures.AverageColor(sample, quick) : (Color32) Wood;
             }
 
-            _shownVersion = PaintBrushPlugin.BrushState.Version;
+            _shownVersion = Brush.BrushState.Version;
             if (_autoPaintTick != null)
             {
-                _autoPaintTick.enabled = PaintBrushPlugin.BrushState.AutoPaint;
+                _autoPaintTick.enabled = Brush.BrushState.AutoPaint;
             }
 
             // Reset in finally so an exception in the redraw cannot leave the field listeners
@@ -449,23 +449,23 @@ namespace PaintBrush.UI
             _updating = true;
             try
             {
-                Color32 color = PaintBrushPlugin.BrushState.Color;
+                Color32 color = Brush.BrushState.Color;
 
                 // Refilling the square sets 64 by 64 pixels, so it is only done on a hue change.
-                if (!Mathf.Approximately(_shownHue, PaintBrushPlugin.BrushState.Hue))
+                if (!Mathf.Approximately(_shownHue, Brush.BrushState.Hue))
                 {
-                    _shownHue = PaintBrushPlugin.BrushState.Hue;
+                    _shownHue = Brush.BrushState.Hue;
                     FillSquare(_shownHue);
                 }
 
                 // Saturation runs along x and value up y. Example: saturation 0.5 and value 0.8
                 // put the knob at (125, -50) in the 250 square.
-                _squareKnob.anchoredPosition = new Vector2(PaintBrushPlugin.BrushState.Saturation * SquareSize,
-                    -(1f - PaintBrushPlugin.BrushState.Value) * SquareSize);
+                _squareKnob.anchoredPosition = new Vector2(Brush.BrushState.Saturation * SquareSize,
+                    -(1f - Brush.BrushState.Value) * SquareSize);
                 // Hue 0 marks the bottom of the strip at -250 and a hue near 1 the top, matching
                 // the strip texture whose row 0 is hue 0.
                 _hueMarker.anchoredPosition = new Vector2(_hueMarker.anchoredPosition.x,
-                    -(1f - PaintBrushPlugin.BrushState.Hue) * SquareSize);
+                    -(1f - Brush.BrushState.Hue) * SquareSize);
 
                 foreach (SliderRow row in Rows)
                 {
@@ -490,7 +490,7 @@ namespace PaintBrush.UI
 
                 if (!_hex.isFocused)
                 {
-                    _hex.text = PaintBrushPlugin.BrushState.ToHex(color);
+                    _hex.text = Brush.BrushState.ToHex(color);
                 }
 
                 _current.color = color;
@@ -498,7 +498,7 @@ namespace PaintBrush.UI
                 {
                     _vanilla.texture = sample;
                     _vanilla.color = Color.white;
-                    _painted.texture = PaintTextures.GetPreview(sample, quick, PaintBrushPlugin.BrushState.Paint);
+                    _painted.texture = PaintTextures.GetPreview(sample, quick, Brush.BrushState.Paint);
                     _painted.color = Color.white;
                 }
                 else
@@ -508,14 +508,14 @@ namespace PaintBrush.UI
                     _painted.texture = Texture2D.whiteTexture;
                     // Without a texture the after preview is Wood blended toward the brush colour
                     // by strength; 50 gives the halfway colour.
-                    _painted.color = Color.Lerp(Wood, color, PaintBrushPlugin.BrushState.Strength / 100f);
+                    _painted.color = Color.Lerp(Wood, color, Brush.BrushState.Strength / 100f);
                 }
 
                 PresetBar.Refresh();
 
                 for (int i = 0; i < PaletteSwatches.Length; i++)
                 {
-                    Color32? slot = PaintBrushPlugin.BrushState.Palette[i];
+                    Color32? slot = Brush.BrushState.Palette[i];
                     PaletteSwatches[i].Image.color = slot ?? EmptySlot;
                     // A slot is marked selected when PaletteLibrary.Near, given 1, matches it to
                     // the brush colour.
@@ -524,15 +524,15 @@ namespace PaintBrush.UI
 
                 for (int i = 0; i < ShadeSwatches.Length; i++)
                 {
-                    ShadeSwatches[i].Image.color = PaintBrushPlugin.BrushState.Shade(i);
-                    ShadeSwatches[i].Selected = i == PaintBrushPlugin.BrushState.ShadeIndex;
+                    ShadeSwatches[i].Image.color = Brush.BrushState.Shade(i);
+                    ShadeSwatches[i].Selected = i == Brush.BrushState.ShadeIndex;
                 }
 
                 for (int i = 0; i < RecentSwatches.Length; i++)
                 {
-                    bool filled = i < PaintBrushPlugin.BrushState.Recent.Count;
+                    bool filled = i < Brush.BrushState.Recent.Count;
                     // Slots past the number of recent colours show as empty.
-                    RecentSwatches[i].Image.color = filled ? (Color) PaintBrushPlugin.BrushState.Recent[i] : EmptySlot;
+                    RecentSwatches[i].Image.color = filled ? (Color) Brush.BrushState.Recent[i] : EmptySlot;
                 }
             }
             finally
@@ -637,7 +637,7 @@ namespace PaintBrush.UI
             // Dragging in the square keeps the hue and sets saturation from x and value from y;
             // the handlers here treat pos as 0 to 1 fractions.
             area.Changed = pos =>
-                PaintBrushPlugin.BrushState.SetHsv(PaintBrushPlugin.BrushState.Hue, pos.x, pos.y);
+                Brush.BrushState.SetHsv(Brush.BrushState.Hue, pos.x, pos.y);
 
             _squareKnob = UiParts.Image(square.transform, "Knob", 0f, 0f, 16f, 16f, Color.white, _ring).rectTransform;
             _squareKnob.pivot = new Vector2(0.5f, 0.5f);
@@ -661,8 +661,8 @@ namespace PaintBrush.UI
             DragArea hueArea = hue.gameObject.AddComponent<DragArea>();
             // Hue comes from y, capped at 0.999 while saturation and value are kept.
             hueArea.Changed = pos =>
-                PaintBrushPlugin.BrushState.SetHsv(Mathf.Min(pos.y, 0.999f), PaintBrushPlugin.BrushState.Saturation,
-                    PaintBrushPlugin.BrushState.Value);
+                Brush.BrushState.SetHsv(Mathf.Min(pos.y, 0.999f), Brush.BrushState.Saturation,
+                    Brush.BrushState.Value);
 
             // Spans the hue strip, on its pivot so a full hue can mark either end.
             Image marker = UiParts.Image(hue.transform, "Marker", -5f, 0f, 32f, 4f,
@@ -676,17 +676,17 @@ namespace PaintBrush.UI
         private static void CreateSliders()
         {
             // Each channel gradient is the brush colour with only that channel swept from 0 to 1.
-            AddRow("R", 0f, 255, () => PaintBrushPlugin.BrushState.Color.r,
+            AddRow("R", 0f, 255, () => Brush.BrushState.Color.r,
                 v => SetChannel(0, v), t => WithChannel(0, t));
-            AddRow("G", 44f, 255, () => PaintBrushPlugin.BrushState.Color.g,
+            AddRow("G", 44f, 255, () => Brush.BrushState.Color.g,
                 v => SetChannel(1, v), t => WithChannel(1, t));
-            AddRow("B", 88f, 255, () => PaintBrushPlugin.BrushState.Color.b,
+            AddRow("B", 88f, 255, () => Brush.BrushState.Color.b,
                 v => SetChannel(2, v), t => WithChannel(2, t));
             // Strength runs 0 to 100, and its gradient blends from the aimed texture's average to
             // the brush colour.
             AddRow("$paintbrush_panel_strength", 132f, 100,
-                () => PaintBrushPlugin.BrushState.Strength, PaintBrushPlugin.BrushState.SetStrength,
-                t => Color.Lerp(_sampleAverage, PaintBrushPlugin.BrushState.Color, t));
+                () => Brush.BrushState.Strength, Brush.BrushState.SetStrength,
+                t => Color.Lerp(_sampleAverage, Brush.BrushState.Color, t));
 
             UiParts.Label(_root, "$paintbrush_panel_hex", 318f, 184f, 78f, 32f, LabelColor, 18);
 
@@ -696,9 +696,9 @@ namespace PaintBrush.UI
             {
                 // Only a parsed hex code changes the colour; anything else forces a Refresh, which
                 // writes the current colour's hex back.
-                if (!_updating && PaintBrushPlugin.BrushState.TryParseHex(text, out Color32 color))
+                if (!_updating && Brush.BrushState.TryParseHex(text, out Color32 color))
                 {
-                    PaintBrushPlugin.BrushState.SetColor(color);
+                    Brush.BrushState.SetColor(color);
                 }
                 else
                 {
@@ -713,7 +713,7 @@ namespace PaintBrush.UI
             // a palette slot.
             Swatch current = _current.gameObject.AddComponent<Swatch>();
             current.Outline = outline;
-            current.DragColor = () => PaintBrushPlugin.BrushState.Color;
+            current.DragColor = () => Brush.BrushState.Color;
 
             UiParts.Label(_root, "$paintbrush_panel_hint", 318f, 224f, 358f, 40f, TextColor, 14);
         }
@@ -761,7 +761,7 @@ namespace PaintBrush.UI
 
         private static void SetChannel(int channel, int value)
         {
-            Color32 color = PaintBrushPlugin.BrushState.Color;
+            Color32 color = Brush.BrushState.Color;
             // Clamped before the cast so an out of range value cannot wrap around a byte.
             byte v = (byte) Mathf.Clamp(value, 0, 255);
             if (channel == 0)
@@ -777,7 +777,7 @@ namespace PaintBrush.UI
                 color.b = v;
             }
 
-            PaintBrushPlugin.BrushState.SetColor(color);
+            Brush.BrushState.SetColor(color);
         }
 
         /// <summary>
@@ -786,7 +786,7 @@ namespace PaintBrush.UI
         /// </summary>
         private static Color WithChannel(int channel, float t)
         {
-            Color color = PaintBrushPlugin.BrushState.Color;
+            Color color = Brush.BrushState.Color;
             color[channel] = t;
             return color;
         }
@@ -830,7 +830,7 @@ namespace PaintBrush.UI
                 swatch.UsesRightClick = true;
                 swatch.Clicked = button => OnPaletteClick(index, button);
                 // An empty slot returns null, so dragging it drops nothing.
-                swatch.DragColor = () => PaintBrushPlugin.BrushState.Palette[index];
+                swatch.DragColor = () => Brush.BrushState.Palette[index];
 
                 // A palette slot can be moved by dragging it onto another slot, and taken off the
                 // palette by dragging it out of this area.
@@ -860,13 +860,13 @@ namespace PaintBrush.UI
                 {
                     // Clicks on slots past the number of recent colours do nothing.
                     if (button == UnityEngine.EventSystems.PointerEventData.InputButton.Left &&
-                        index < PaintBrushPlugin.BrushState.Recent.Count)
+                        index < Brush.BrushState.Recent.Count)
                     {
-                        PaintBrushPlugin.BrushState.SetColor(PaintBrushPlugin.BrushState.Recent[index]);
+                        Brush.BrushState.SetColor(Brush.BrushState.Recent[index]);
                     }
                 };
-                swatch.DragColor = () => index < PaintBrushPlugin.BrushState.Recent.Count
-                    ? (Color32?) PaintBrushPlugin.BrushState.Recent[index]
+                swatch.DragColor = () => index < Brush.BrushState.Recent.Count
+                    ? (Color32?) Brush.BrushState.Recent[index]
                     : null;
                 RecentSwatches[i] = swatch;
             }
@@ -887,12 +887,12 @@ namespace PaintBrush.UI
                     {
                         // Shades are picked by index through BrushState.UseShade rather than by
                         // setting their colour.
-                        PaintBrushPlugin.BrushState.UseShade(index);
+                        Brush.BrushState.UseShade(index);
                     }
                 };
 
                 // Any shade can be dragged onto a palette slot to store it.
-                swatch.DragColor = () => PaintBrushPlugin.BrushState.Shade(index);
+                swatch.DragColor = () => Brush.BrushState.Shade(index);
                 ShadeSwatches[i] = swatch;
             }
         }
@@ -922,7 +922,7 @@ namespace PaintBrush.UI
             foreach (Graphic target in new Graphic[] { tile, label })
             {
                 HoverButton reaction = target.gameObject.AddComponent<HoverButton>();
-                reaction.Clicked = () => PaintBrushPlugin.BrushState.SetAutoPaint(!PaintBrushPlugin.BrushState.AutoPaint);
+                reaction.Clicked = () => Brush.BrushState.SetAutoPaint(!Brush.BrushState.AutoPaint);
                 if (target == label)
                 {
                     reaction.Target = label;

@@ -143,7 +143,7 @@ namespace PaintBrush.UI
         private static void FitName()
         {
             // Always from the largest size, so a rename back to a short name brings the size back
-            float width = ((Graphic)_name).rectTransform.rect.width;
+            float width = _name.rectTransform.rect.width;
             _name.fontSize = NameSize;
             // This stops at NameMinSize even if still too wide, and the overflow then shows past
             // the edges. Example: a name 180 px wide at size 16 in a 150 px slot loses one point
