@@ -21,8 +21,6 @@ using RawImage = UnityEngine.UI.RawImage;
 
 namespace PaintBrush.UI
 {
-    // A short name for the brush's namespace.
-    using Brush = PaintBrush.Brush;
     /// <summary>
     /// The colour picker shown next to the hammer's build list while the paint brush is selected.
     /// </summary>
